@@ -1379,7 +1379,8 @@ namespace LanbeTix
                                             double newH = logo.Height * ratio;
                                             logo.Resize((uint)maxLogoWidth, (uint)newH);
                                         }
-                                        logo.Evaluate(Channels.Alpha, EvaluateOperator.Set, opacity * 100.0);
+                                        logo.Alpha(AlphaOption.Set);
+                                        logo.Evaluate(Channels.Alpha, EvaluateOperator.Multiply, opacity);
                                         image.Composite(logo, gravity, CompositeOperator.Over);
                                     }
                                 }
