@@ -512,6 +512,10 @@ namespace LanbeTix
                                     _ => MagickFormat.WebP
                                 };
                                 image.Quality = (uint)ConvertSettings.DefaultQuality;
+                                if (image.Format == MagickFormat.Ico)
+                                {
+                                    image.Resize(new MagickGeometry(256, 256) { Greater = true });
+                                }
                                 image.Write(dest);
                             }
 
