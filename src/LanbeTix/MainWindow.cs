@@ -253,7 +253,7 @@ namespace LanbeTix
                     var droppedFiles = (string[])e.Data.GetData(DataFormats.FileDrop);
                     foreach (var file in droppedFiles)
                     {
-                        var ext = Path.GetExtension(file).ToLower();
+                        var ext = Path.GetExtension(file).ToLowerInvariant();
                         var supported = new[] { ".jpg", ".jpeg", ".png", ".webp", ".avif", ".bmp", ".tiff", ".gif", ".ico", ".heic", ".pdf" };
                         if (supported.Contains(ext))
                         {
@@ -492,7 +492,7 @@ namespace LanbeTix
 
                             Directory.CreateDirectory(outPath);
 
-                            string newExt = "." + targetFormat.ToLower();
+                            string newExt = "." + targetFormat.ToLowerInvariant();
                             string outName = Path.GetFileNameWithoutExtension(file) + "_converted" + newExt;
                             string dest = Path.Combine(outPath, outName);
 
@@ -540,7 +540,7 @@ namespace LanbeTix
                                 row["_created"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["_updated"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["DosyaAdi"] = Path.GetFileName(file);
-                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpper();
+                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
                                 row["HedefFormat"] = targetFormat;
                                 row["Islem"] = "Format Dönüştürme";
                                 row["BoyutFark"] = boyutFark;
@@ -787,8 +787,8 @@ namespace LanbeTix
                                 row["_created"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["_updated"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["DosyaAdi"] = Path.GetFileName(file);
-                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpper();
-                                row["HedefFormat"] = Path.GetExtension(file).TrimStart('.').ToUpper();
+                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
+                                row["HedefFormat"] = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
                                 row["Islem"] = "Görsel Sıkıştırma";
                                 row["BoyutFark"] = boyutFark;
                                 row["Durum"] = "Başarılı";
@@ -1070,8 +1070,8 @@ namespace LanbeTix
                                 row["_created"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["_updated"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["DosyaAdi"] = Path.GetFileName(file);
-                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpper();
-                                row["HedefFormat"] = Path.GetExtension(file).TrimStart('.').ToUpper();
+                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
+                                row["HedefFormat"] = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
                                 row["Islem"] = "Görsel Boyutlandırma";
                                 row["BoyutFark"] = $"{oldSize} -> {newSize}";
                                 row["Durum"] = "Başarılı";
@@ -1408,8 +1408,8 @@ namespace LanbeTix
                                 row["_created"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["_updated"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["DosyaAdi"] = Path.GetFileName(file);
-                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpper();
-                                row["HedefFormat"] = Path.GetExtension(file).TrimStart('.').ToUpper();
+                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
+                                row["HedefFormat"] = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
                                 row["Islem"] = "Filigran Ekleme";
                                 row["BoyutFark"] = "N/A";
                                 row["Durum"] = "Başarılı";
@@ -1864,8 +1864,8 @@ namespace LanbeTix
                                 row["_created"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["_updated"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                                 row["DosyaAdi"] = Path.GetFileName(file);
-                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpper();
-                                row["HedefFormat"] = Path.GetExtension(file).TrimStart('.').ToUpper();
+                                row["KaynakFormat"] = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
+                                row["HedefFormat"] = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
                                 row["Islem"] = "EXIF Temizleme";
                                 row["BoyutFark"] = "N/A";
                                 row["Durum"] = "Gizlendi";
