@@ -1367,7 +1367,7 @@ namespace LanbeTix
                                 {
                                     image.Settings.Font = "Arial";
                                     image.Settings.FontPointsize = fontSize;
-                                    var color = new MagickColor((byte)255, 255, 255, (byte)(opacity * 255));
+                                    var color = new MagickColor(255, 255, 255, (byte)(opacity * 255));
                                     image.Settings.FillColor = color;
                                     image.Annotate(watermarkTxt, gravity);
                                 }
